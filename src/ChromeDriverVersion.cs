@@ -8,7 +8,7 @@ namespace Excel暗記システム
 {
   public class ChromeDriverVersion
   {
-    static string _StorageURL = "https://chromedriver.storage.googleapis.com";
+    static string _StorageURL = Environment.GetEnvironmentVariable("CHROMEDRIVER_STORAGE_URL") ?? "https://chromedriver.storage.googleapis.com";
     static string _DriverFileName = "chromedriver_win32.zip";
 
     /// <summary>
@@ -50,7 +50,7 @@ namespace Excel暗記システム
         }
 
         System.Diagnostics.ProcessStartInfo psi =
-            new System.Diagnostics.ProcessStartInfo(driverPath, "--version");
+            new System.Diagnostics.ProcessStartInfo(Path.GetFullPath(driverPath), "--version");
         psi.UseShellExecute = false;
         //出力を取得
         psi.RedirectStandardOutput = true;

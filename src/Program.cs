@@ -1,0 +1,13 @@
+using System;
+
+namespace Excel暗記システム
+{
+  static class Program
+  {
+    [STAThread]
+    static void Main()
+    {
+        new Download().download();
+    }
+  }
+}
