@@ -5,7 +5,7 @@
 set -eu
 cd "$(dirname "$0")"
 command -v mono >/dev/null && command -v xvfb-run >/dev/null ||
-  { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel xvfb fonts-ipafont-gothic; }
+  { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-csharp-shell xvfb xauth fonts-ipafont-gothic; }
 dotnet build src
 mkdir -p run
 export MONO_IOMAP=all LANG=C.UTF-8 MONO_REGISTRY_PATH="$PWD/run/registry" CHROMEDRIVER_STORAGE_URL=http://127.0.0.1:8714

@@ -3,7 +3,7 @@
 set -eu
 cd "$(dirname "$0")/.."
 command -v mono >/dev/null && command -v xvfb-run >/dev/null ||
-  { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel xvfb fonts-ipafont-gothic; }
+  { apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-devel mono-csharp-shell xvfb xauth fonts-ipafont-gothic; }
 dotnet build tests
 tmp=$(mktemp -d)
 echo '[assembly: System.Reflection.AssemblyFileVersion("79.0")]' > "$tmp/version79.cs"
