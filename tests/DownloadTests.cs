@@ -29,6 +29,7 @@ namespace Excel暗記システム.Tests
     public void Dispose()
     {
         Directory.SetCurrentDirectory(previousDirectory);
+        Directory.Delete(work, true);
         Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Clients", false);
         Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\WOW6432Node", false);
     }
