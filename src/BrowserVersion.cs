@@ -23,7 +23,7 @@ namespace Excel暗記システム
             case BrowserName.Chrome: browser = "Chrome"; break;
             case BrowserName.IE: browser = "Internet Explorer"; break;
         }
-        return GetBrowserInfos().FirstOrDefault(i => i.Name.Contains(browser));
+        return GetBrowserInfos().FirstOrDefault(i => i.Name != null && i.Name.Contains(browser));
     }
 
     /// <summary>
@@ -56,6 +56,9 @@ namespace Excel暗記システム
             browser.Path = subKeyReg.GetValue(null).ToString().StripQuotes();  //コマンド名
             var iconReg = regKey.OpenSubKey("DefaultIcon"); //`DefaultIcon` 以下にアイコンパスがある
             browser.IconPath = iconReg.GetValue(null).ToString().StripQuotes();  //アイコンパス
+            iconReg.Close();
+            subKeyReg.Close();
+            regKey.Close();
             browsers.Add(browser); //リストに追加
 
             if (browser.Path != null)
@@ -67,6 +70,7 @@ namespace Excel暗記システム
                 browser.Version = "unknown";
             }
         }
+        browserRegysStores.Close();
         return browsers;
     }
 

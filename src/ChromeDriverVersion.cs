@@ -58,6 +58,8 @@ namespace Excel暗記システム
 
         //出力を取得
         string resultDriverVersion = p.StandardOutput.ReadToEnd();
+        p.WaitForExit();
+        p.Close();
 
         System.Text.RegularExpressions.Regex regex =
             new System.Text.RegularExpressions.Regex("\\d+(\\.\\d+){2,3}");

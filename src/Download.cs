@@ -36,7 +36,7 @@ namespace Excel暗記システム
 
             //現在のChromeDriverのバージョン取得
             string currentDriverVersion = ChromeDriverVersion.GetCurrentDriverVersion(chromeDriverPath);
-            if (currentDriverVersion == null)
+            if (currentDriverVersion == "0.0")
             {
                 chromedriver = 0;
             }
