@@ -40,17 +40,17 @@ namespace Excel暗記システム
     /// <returns>ブラウザ情報のリスト</returns>
     public static List<BrowserInfo> GetBrowserInfos()
     {
-        var browserRegysStores = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Clients\StartMenuInternet");
-        if (browserRegysStores == null)
+        var startMenuInternetReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Clients\StartMenuInternet");
+        if (startMenuInternetReg == null)
         {
-            browserRegysStores = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
+            startMenuInternetReg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Clients\StartMenuInternet");
         }
-        var subKeys = browserRegysStores.GetSubKeyNames();
+        var subKeys = startMenuInternetReg.GetSubKeyNames();
         var browsers = new List<BrowserInfo>();
         for (int i = 0; i < subKeys.Length; i++)
         {
             var browser = new BrowserInfo();
-            var regKey = browserRegysStores.OpenSubKey(subKeys[i]);
+            var regKey = startMenuInternetReg.OpenSubKey(subKeys[i]);
             browser.Name = (string)regKey.GetValue(null); //ブラウザの名前
             var subKeyReg = regKey.OpenSubKey(@"shell\open\command"); //`shell\open\command` 以下に実行パスがある
             browser.Path = subKeyReg.GetValue(null).ToString().StripQuotes();  //コマンド名
@@ -70,7 +70,7 @@ namespace Excel暗記システム
                 browser.Version = "unknown";
             }
         }
-        browserRegysStores.Close();
+        startMenuInternetReg.Close();
         return browsers;
     }
 
