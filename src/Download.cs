@@ -113,21 +113,21 @@ namespace Excel暗記システム
             //更新に失敗しても無視する
         }
     }
-        private static void Unzip(string ARCHIVE_FILE_NAME, string EXE_FILE_NAME)
+        private static void Unzip(string archiveFileName, string exeFileName)
         {
             //アーカイブを開く
-            using (ZipArchive archive = ZipFile.OpenRead(ARCHIVE_FILE_NAME))
+            using (ZipArchive archive = ZipFile.OpenRead(archiveFileName))
             {
                 //アーカイブ内にドライバーが存在するか確認
-                ZipArchiveEntry driverZipEntry = archive.GetEntry(EXE_FILE_NAME);
+                ZipArchiveEntry driverZipEntry = archive.GetEntry(exeFileName);
                 if (driverZipEntry == null)
                 {
-                    Console.WriteLine(ARCHIVE_FILE_NAME + "内に" + EXE_FILE_NAME + " が見つかりませんでした。");
+                    Console.WriteLine(archiveFileName + "内に" + exeFileName + " が見つかりませんでした。");
                     return;
                 }
 
                 //ドライバーを解凍
-                driverZipEntry.ExtractToFile(EXE_FILE_NAME, true);
+                driverZipEntry.ExtractToFile(exeFileName, true);
             }
         }
   }
