@@ -19,9 +19,9 @@ namespace Excel暗記システム
     public static string GetLatestDriverVersion(string chromeVersion)
     {
         //最後の.で区切って、その前を取り出す
-        string tmp = chromeVersion.Substring(0, chromeVersion.LastIndexOf('.'));
+        string versionWithoutPatch = chromeVersion.Substring(0, chromeVersion.LastIndexOf('.'));
         //LATEST_RELEASE_先頭は大文字
-        string url = _StorageURL + "/LATEST_RELEASE_" + tmp;
+        string url = _StorageURL + "/LATEST_RELEASE_" + versionWithoutPatch;
         using (var client = new WebClient())
         {
             return client.DownloadString(url);

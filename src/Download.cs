@@ -75,14 +75,13 @@ namespace Excel暗記システム
                 string driverDownloadURL = ChromeDriverVersion.BuildChromeDriverURL(latestDriverVersion);
                 
                 //ディレクトリが存在しなかったら作っておく
-                string dir = chromeDriverRootPath;
-                if (!Directory.Exists(dir))
+                if (!Directory.Exists(chromeDriverRootPath))
                 {
-                    Console.WriteLine("ディレクトリ" + dir + "を作成します。");
-                    Directory.CreateDirectory(dir);
+                    Console.WriteLine("ディレクトリ" + chromeDriverRootPath + "を作成します。");
+                    Directory.CreateDirectory(chromeDriverRootPath);
                 }
                 //カレントディレクトリをドライバーファイルの置き場にしておく
-                Directory.SetCurrentDirectory(dir);
+                Directory.SetCurrentDirectory(chromeDriverRootPath);
 
                 Console.WriteLine("アーカイブ取得..." + driverDownloadURL);
                 using (WebClient client = new WebClient())
